@@ -49,7 +49,6 @@ namespace Tests
             long start = File.Exists(Log) ? new FileInfo(Log).Length : 0;
             Type msg = typeof(Form).Assembly.GetType("System.Windows.Forms.Msg");
             MethodInfo post = typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", BindingFlags.NonPublic | BindingFlags.Static, null, new Type[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
-            string gained = "";
             foreach (byte state in states)
             {
                 // POWERBROADCAST_SETTING: the setting's GUID, DataLength and the first Data byte.
@@ -58,24 +57,25 @@ namespace Tests
                 Marshal.WriteInt32(setting, 16, 4);
                 Marshal.WriteByte(setting, 20, state);
                 post.Invoke(null, new object[] { Window.Value, Enum.ToObject(msg, 0x218), new IntPtr(0x8013), setting });
-                int before = gained.Length;
-                for (int i = 0; i < 100 && gained.Length == before; i++)
-                {
-                    Thread.Sleep(100);
-                    gained = ReadFrom(start);
-                }
             }
-            for (int i = 0; i < 100 && !gained.Contains(lastStep); i++)
+            // Done when the last event has come and its last step is logged.
+            string gained = "";
+            for (int i = 0; i < 100; i++)
             {
                 Thread.Sleep(100);
                 gained = ReadFrom(start);
+                string[] events = gained.Split(new string[] { "GUID_MONITOR_POWER_ON:" }, StringSplitOptions.None);
+                if (events.Length > states.Length && events[states.Length].Contains(lastStep))
+                {
+                    break;
+                }
             }
             return gained;
         }
 
         private static string ReadFrom(long start)
         {
-            using (FileStream stream = new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream stream = new FileStream(Log, FileMode.OpenOrCreate, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Position = start;
                 return new StreamReader(stream).ReadToEnd();
