@@ -109,7 +109,8 @@ namespace Installer {
                     StaticTools.ToastLib.DeleteToastShortcut();
                     result = DeleteTask("Briveria Chi Docking Power Status", ref errorMessage);
                 }
-            } catch (Exception) {
+            } catch (Exception ex) {
+                errorMessage += "Main get error : " + ex.Message;
             }
             // The outcome is only printed, so callers must parse this line; the exit code does not
             // reflect it.
@@ -124,8 +125,10 @@ namespace Installer {
             bool result = false;
             if (File.Exists(Environment.CurrentDirectory + "\\" + taskXMLPath)) {
                 try {
-                    StreamReader sReader = new StreamReader(Environment.CurrentDirectory + "\\" + taskXMLPath);
-                    string xmlTask = sReader.ReadToEnd();
+                    string xmlTask;
+                    using (StreamReader sReader = new StreamReader(Environment.CurrentDirectory + "\\" + taskXMLPath)) {
+                        xmlTask = sReader.ReadToEnd();
+                    }
                     xmlTask = xmlTask.Replace(keyStr, filePath);
                     using (Microsoft.Win32.TaskScheduler.TaskService ts = new Microsoft.Win32.TaskScheduler.TaskService()) {
                         Microsoft.Win32.TaskScheduler.TaskFolder folder = ts.RootFolder;
@@ -179,21 +182,23 @@ namespace Installer {
         }
 
         public static void StartService(string serviceName, int timeoutMilliseconds) {
-            ServiceController service = new ServiceController(serviceName);
-            try {
-                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
-                service.Start();
-                service.WaitForStatus(ServiceControllerStatus.Running, timeout);
-            } catch {
+            using (ServiceController service = new ServiceController(serviceName)) {
+                try {
+                    TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+                    service.Start();
+                    service.WaitForStatus(ServiceControllerStatus.Running, timeout);
+                } catch {
+                }
             }
         }
 
         public static void StopService(string serviceName, int timeoutMilliseconds) {
             try {
-                ServiceController service = new ServiceController(serviceName);
-                TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
-                service.Stop();
-                service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                using (ServiceController service = new ServiceController(serviceName)) {
+                    TimeSpan timeout = TimeSpan.FromMilliseconds(timeoutMilliseconds);
+                    service.Stop();
+                    service.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
+                }
             } catch {
             }
         }

@@ -48,7 +48,7 @@ namespace LowBatteryNotify
             }
             ShowToast(_toastTitle, GetToastContent(), GetImagePath());
             // The window stays hidden and only closes through the toast's activated, dismissed or
-            // failed handlers.
+            // failed handlers, or once the constructor ends if the toast could not be shown.
             Visibility = Visibility.Hidden;
         }
 
@@ -160,8 +160,9 @@ namespace LowBatteryNotify
             catch (Exception ex)
             {
                 // Toast events and failures may arrive on a thread other than the window's, so
-                // logging and Close are marshalled to the dispatcher.
-                Dispatcher.Invoke(new Action(() =>
+                // logging and Close are marshalled to the dispatcher; they are queued, as a failure
+                // in the constructor must not close the window before the constructor ends.
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
                     Log.ShowLog("ShowToast get error: " + ex.Message, Process.GetCurrentProcess().SessionId.ToString(), false);
                     Close();
