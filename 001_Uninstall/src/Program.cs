@@ -15,15 +15,15 @@ namespace Uninstall
             RunProcess(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\Installer.exe", "u");
         }
 
-        public static Process RunProcess(string fileNmae,string obj)
+        public static Process RunProcess(string fileName,string arguments)
         {
             Process p = null;
 
             try
             {
                 p = new Process();
-                p.StartInfo.FileName = fileNmae;
-                p.StartInfo.Arguments = obj;
+                p.StartInfo.FileName = fileName;
+                p.StartInfo.Arguments = arguments;
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.CreateNoWindow = true;
                 p.Start();

@@ -198,13 +198,13 @@ namespace SolmeRia
 
             StaticTools.HidDeviceInfos.EnumDeviceClass targetDevice = null;
 
-            foreach (var tmp in DeviceList)
+            foreach (var device in DeviceList)
             {
                 // The match ignores case and the first matching device wins. Later duplicates are
                 // never used.
-                if (tmp.HardwareID.ToLowerInvariant() == expectedHardwareID.ToLowerInvariant())
+                if (device.HardwareID.ToLowerInvariant() == expectedHardwareID.ToLowerInvariant())
                 {
-                    targetDevice = tmp;
+                    targetDevice = device;
                     break;
                 }
             }

@@ -14,19 +14,19 @@ namespace SettingManager
                 // cached path.
                 if (string.IsNullOrEmpty(_settingFolder))
                 {
-                    bool isU = false;
-                    string tmp = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                    for (int i = 0; i < tmp.Length; i++)
+                    bool useCommon = false;
+                    string basefolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    for (int i = 0; i < basefolder.Length; i++)
                     {
                         // Any character above 127 marks the roaming path as non-ASCII, and then
                         // the shared all-users data folder is used instead.
-                        if (Convert.ToInt32(tmp[i]) > 127)
+                        if (Convert.ToInt32(basefolder[i]) > 127)
                         {
-                            isU = true;
+                            useCommon = true;
                             break;
                         }
                     }
-                    _settingFolder = isU ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) : Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    _settingFolder = useCommon ? Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) : Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                     _settingFolder += @"\ChiKBPowerSetting\";
                     if (!Directory.Exists(_settingFolder))
                     {
