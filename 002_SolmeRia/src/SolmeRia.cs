@@ -24,11 +24,8 @@ namespace SolmeRia
 
         private const int DEVICE_NOTIFY_WINDOW_HANDLE = 0;
 
-        /// <summary>
-        /// 536 is 0x218 and 32787 is 0x8013, the Win32 message and event codes.
-        /// </summary>
-        private const int WM_POWERBROADCAST = 536;
-        private const int PBT_POWERSETTINGCHANGE = 32787;
+        private const int WM_POWERBROADCAST = 0x0218;
+        private const int PBT_POWERSETTINGCHANGE = 0x8013;
 
         private static Guid GUID_MONITOR_POWER_ON = new Guid("02731015-4510-4526-99E6-E5A17EBD1AEA");
 
@@ -176,13 +173,12 @@ namespace SolmeRia
             if (nMsg == PBT_POWERSETTINGCHANGE)
             {
                 POWERBROADCAST_SETTING ps = (POWERBROADCAST_SETTING)Marshal.PtrToStructure(lParam, typeof(POWERBROADCAST_SETTING));
-                IntPtr pData = (IntPtr)((long)lParam + Marshal.SizeOf(ps));
                 if (ps.PowerSetting == GUID_MONITOR_POWER_ON)
                 {
                     // Data is the first payload byte. For this setting 0 means the display is off
                     // and 1 means on, so only 1 logs as true.
-                    ShowOutput("GUID_MONITOR_POWER_ON:" + ((int)ps.Data == 1 ? true : false));
-                    SendData((Byte)ps.Data);
+                    ShowOutput("GUID_MONITOR_POWER_ON:" + (ps.Data == 1));
+                    SendData(ps.Data);
                 }
             }
 

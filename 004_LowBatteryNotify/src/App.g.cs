@@ -8,7 +8,7 @@ namespace LowBatteryNotify {
     /// </summary>
     public partial class App : System.Windows.Application {
         
-        [System.Runtime.InteropServices.DllImportAttribute("kernel32.dll ", EntryPoint="GetUserDefaultUILanguage")]
+        [System.Runtime.InteropServices.DllImportAttribute("kernel32.dll", EntryPoint="GetUserDefaultUILanguage")]
         public static extern int GetUserDefaultUILanguage();
 
         protected override void OnStartup(System.Windows.StartupEventArgs e)
